@@ -1,0 +1,7 @@
+namespace CopyCat
+{
+    public static class GlobalData
+    {
+        public static LocalData LocalData { get; set; }
+    }
+}
