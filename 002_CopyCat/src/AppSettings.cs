@@ -69,8 +69,7 @@ namespace CopyCat
                     {
                         using (StreamWriter writer = new StreamWriter(stream))
                         {
-                            XmlSerializer serializer = new XmlSerializer(typeof(String));
-                            serializer.Serialize(writer, content);
+                            writer.Write(content);
                         }
                         return true;
                     }

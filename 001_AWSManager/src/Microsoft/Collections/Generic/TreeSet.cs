@@ -1,6 +1,6 @@
 /*
- * Defines the four tree rotation kinds, numbered one to four, and the callback type invoked on
- * each node during a walk.
+ * Defines the four tree rotation kinds, numbered one to four, the tree's node type, and the
+ * callback type invoked on each node during a walk.
  */
 namespace Microsoft.Collections.Generic
 {
@@ -10,6 +10,13 @@ namespace Microsoft.Collections.Generic
         RightRotation = 2,
         RightLeftRotation = 3,
         LeftRightRotation = 4,
+    }
+
+    internal class TreeSet<T>
+    {
+        internal class Node
+        {
+        }
     }
 
     /**
