@@ -209,11 +209,8 @@ namespace AWSManager
 
         private XDocument ResponseToXDocument(OpenReadCompletedEventArgs e)
         {
-            // Sizes the buffer from the stream length, then decodes the bytes as UTF-8 before
-            // parsing.
-            var bytes = new Byte[e.Result.Length];
-            e.Result.Read(bytes, 0, (int)e.Result.Length);
-            return XDocument.Parse(Encoding.UTF8.GetString(bytes, 0, (int)e.Result.Length));
+            // Parses the whole response stream; a response stream need not know its length.
+            return XDocument.Load(e.Result);
         }
 
         private string GenerateSignedURL(string actionName, SortedDictionary<string, string> paramList, string version)
