@@ -119,12 +119,12 @@ class SimpleDB:
             names = names[:int(query.group('limit'))]
 
         output = query.group('output')
-        wanted = None if output == '*' else [name.strip() for name in output.split(',')]
+        output_names = None if output == '*' else [name.strip() for name in output.split(',')]
         result = ''
         for name in names:
             attributes = ''.join(
                 element('Attribute', element('Name', escape(attribute)) + element('Value', escape(value)))
-                for attribute, values in items[name].items() if wanted is None or attribute in wanted
+                for attribute, values in items[name].items() if output_names is None or attribute in output_names
                 for value in values)
             result += element('Item', element('Name', escape(name)) + attributes)
         return result
