@@ -93,8 +93,11 @@ namespace CopyCat
             if (string.IsNullOrEmpty(sourceFile))
                 return default(T);
 
-            if (!IsolatedStorageFile.GetUserStoreForApplication().FileExists(sourceFile))
-                return default(T);
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                if (!store.FileExists(sourceFile))
+                    return default(T);
+            }
 
             // Attempt to deserialized object
             try
@@ -121,8 +124,11 @@ namespace CopyCat
             if (string.IsNullOrEmpty(sourceFile))
                 return "";
 
-            if (!IsolatedStorageFile.GetUserStoreForApplication().FileExists(sourceFile))
-                return "";
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                if (!store.FileExists(sourceFile))
+                    return "";
+            }
 
             // Attempt to deserialized object
             try

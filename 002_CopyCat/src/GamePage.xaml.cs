@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
@@ -40,6 +41,7 @@ namespace CopyCat
             }
 
             this.Loaded += new RoutedEventHandler(PhonePage1_Loaded);
+            this.Unloaded += new RoutedEventHandler(PhonePage1_Unloaded);
             btnHallOfFame.Click += new RoutedEventHandler(btnHallOfFame_Click);
             aboutBtn.Click += new RoutedEventHandler(aboutBtn_Click);
 
@@ -209,8 +211,12 @@ namespace CopyCat
 
         private void PhonePage1_Loaded(object sender, RoutedEventArgs e)
         {
-            bassDrum = SoundEffect.FromStream(TitleContainer.OpenStream("kickdrum7.wav"));
-            snareDrum = SoundEffect.FromStream(TitleContainer.OpenStream("snaredrum1.wav"));
+            using (Stream kick = TitleContainer.OpenStream("kickdrum7.wav"))
+            using (Stream snare = TitleContainer.OpenStream("snaredrum1.wav"))
+            {
+                bassDrum = SoundEffect.FromStream(kick);
+                snareDrum = SoundEffect.FromStream(snare);
+            }
 
             playerBlue.ManipulationStarted += new EventHandler<ManipulationStartedEventArgs>(playerBlue_ManipulationStarted);
             playerRed.ManipulationStarted += new EventHandler<ManipulationStartedEventArgs>(playerRed_ManipulationStarted);
@@ -220,6 +226,15 @@ namespace CopyCat
             this.startbtn.Click += new RoutedEventHandler(startbtn_Click);
             chatbubble.Visibility = Visibility.Visible;
             chatText.Text = "Hi!";
+        }
+
+        private void PhonePage1_Unloaded(object sender, RoutedEventArgs e)
+        {
+            playerBlue.ManipulationStarted -= new EventHandler<ManipulationStartedEventArgs>(playerBlue_ManipulationStarted);
+            playerRed.ManipulationStarted -= new EventHandler<ManipulationStartedEventArgs>(playerRed_ManipulationStarted);
+            CompositionTarget.Rendering -= new EventHandler(CompositionTarget_Rendering);
+            this.btnTutorial.Click -= new RoutedEventHandler(btnTutorial_Click);
+            this.startbtn.Click -= new RoutedEventHandler(startbtn_Click);
         }
 
         void startbtn_Click(object sender, RoutedEventArgs e)

@@ -31,6 +31,7 @@ namespace CopyCat
             InitializeComponent();
 
             this.Loaded += new RoutedEventHandler(HallOfFame_Loaded);    
+            this.Unloaded += new RoutedEventHandler(HallOfFame_Unloaded);
 
             this.IsTabStop = true;
             this.newEntry.Visibility = Visibility.Collapsed;
@@ -86,6 +87,10 @@ namespace CopyCat
                     this.listBoxGlobal.Visibility = Visibility.Visible;
                     this.newEntry.Visibility = Visibility.Collapsed;
                 }
+                else
+                {
+                    GoOffline();
+                }
             }
             finally
             {
@@ -96,7 +101,7 @@ namespace CopyCat
         private void txtEnterName_LostFocus(object sender, RoutedEventArgs e)
         {
             string locale = System.Globalization.CultureInfo.CurrentCulture.EnglishName;
-            string countrycode = locale.Substring(locale.IndexOf('(') + 1, locale.LastIndexOf(')') - locale.IndexOf('(')-1);
+            string countrycode = locale.IndexOf('(') < 0 ? locale : locale.Substring(locale.IndexOf('(') + 1, locale.LastIndexOf(')') - locale.IndexOf('(')-1);
             HallOfFameEntry newEntry = new HallOfFameEntry() { id = GlobalData.LocalData.guid, name = this.txtEnterName.Text, score = this.newScore, locale=countrycode };
             GlobalData.LocalData.LocalHallOfFame.Insert(this.newPosition, newEntry);
 
@@ -107,7 +112,7 @@ namespace CopyCat
             GlobalData.LocalData.LocalHallOfFame.Sort(delegate(HallOfFameEntry a, HallOfFameEntry b) { return b.score - a.score; });
             for (int index = 0; index < GlobalData.LocalData.LocalHallOfFame.Count; index++)
             {
-                GlobalData.LocalData.LocalHallOfFame[index].rank = index;
+                GlobalData.LocalData.LocalHallOfFame[index].rank = index + 1;
             }
 
             this.listBoxLocal.Visibility = Visibility.Visible;
@@ -139,6 +144,10 @@ namespace CopyCat
                 {
                     GetGlobalHallOfFame(0);
                 }
+                else
+                {
+                    GoOffline();
+                }
             }
             finally
             {
@@ -151,6 +160,11 @@ namespace CopyCat
             listBoxLocal.ItemsSource = LocalEntries;
             listBoxGlobal.ItemsSource = GlobalEntries;
             txtEnterName.KeyDown += new KeyEventHandler(txtEnterName_KeyDown);
+        }
+
+        void HallOfFame_Unloaded(object sender, RoutedEventArgs e)
+        {
+            txtEnterName.KeyDown -= new KeyEventHandler(txtEnterName_KeyDown);
         }
 
         void txtEnterName_KeyDown(object sender, KeyEventArgs e)

@@ -46,6 +46,7 @@ namespace CopyCat
         public void ClearPattern()
         {
             catPattern.Clear();
+            catDelays.Clear();
         }
     }
 }

@@ -9,6 +9,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text;
 using System.Net;
 using System.Xml.Linq;
@@ -111,6 +112,10 @@ namespace AWSManager
             // Detaching with a new delegate works because delegates to the same instance method
             // compare equal; without this the handler would fire again on later requests.
             proxy.OpenReadCompleted -= new OpenReadCompletedEventHandler(proxy_OpenReadCompleted);
+            if (e.Error == null)
+            {
+                e.Result.Dispose();
+            }
             if (OnPutAttributes != null)
             {
                 OnPutAttributes(this, !(e.Error != null), e.Error);
@@ -209,8 +214,12 @@ namespace AWSManager
 
         private XDocument ResponseToXDocument(OpenReadCompletedEventArgs e)
         {
-            // Parses the whole response stream; a response stream need not know its length.
-            return XDocument.Load(e.Result);
+            // Parses the whole response stream, then closes it; a response stream need not know
+            // its length.
+            using (Stream stream = e.Result)
+            {
+                return XDocument.Load(stream);
+            }
         }
 
         private string GenerateSignedURL(string actionName, SortedDictionary<string, string> paramList, string version)
