@@ -10,7 +10,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using System.Net;
 using System.Xml.Linq;
 using System.Linq;
