@@ -117,7 +117,7 @@ namespace AWSManager
             }
             if (OnPutAttributes != null)
             {
-                OnPutAttributes(this, !(e.Error != null), e.Error);
+                OnPutAttributes(this, e.Error == null, e.Error);
             }
         }
 
@@ -141,8 +141,6 @@ namespace AWSManager
             if (e.Error == null)
             {
                 responseXML = ResponseToXDocument(e);
-                string rootName = responseXML.Root.Name.LocalName;
-
             }
 
             switch (currentRequestType)

@@ -111,8 +111,7 @@ namespace AWSManager
                 hmacsha1.Initialize();
 
                 byte[] rawHmac = hmacsha1.ComputeHash(AWSSigner.StringToAscii(data));
-                string smacStr =  Convert.ToBase64String(rawHmac, 0, rawHmac.Length);
-                return smacStr;
+                return Convert.ToBase64String(rawHmac, 0, rawHmac.Length);
                 
             }
             catch (Exception)
