@@ -107,8 +107,7 @@ namespace CopyCat
                     using (IsolatedStorageFileStream stream = new IsolatedStorageFileStream(sourceFile, System.IO.FileMode.OpenOrCreate, store))
                     {
                         XmlSerializer serializer = new XmlSerializer(typeof(T));
-                        T obj = (T)serializer.Deserialize(stream);
-                        return obj;
+                        return (T)serializer.Deserialize(stream);
                     }
                 }
             }
@@ -139,8 +138,7 @@ namespace CopyCat
                     {
                         using (StreamReader reader = new StreamReader(stream))
                         {
-                            string content = reader.ReadToEnd();
-                            return content;
+                            return reader.ReadToEnd();
                         }
                     }
                 }

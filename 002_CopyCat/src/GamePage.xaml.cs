@@ -103,10 +103,10 @@ namespace CopyCat
                 if (catProgress < pattern.catPattern.Count)
                 {
 
-                    int j = pattern.catPattern[this.catProgress];
+                    int drum = pattern.catPattern[this.catProgress];
                     this.catWait = pattern.catDelays[this.catProgress];
                     catProgress++;
-                    if (j == 0)
+                    if (drum == 0)
                     {
                         pr.Begin();
                         HeadBob.Begin();

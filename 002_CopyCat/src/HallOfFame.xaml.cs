@@ -55,17 +55,17 @@ namespace CopyCat
                     GlobalEntries.Clear();
 
                     // circle through results and print them on the right side (first check for item name)
-                    foreach (XElement XElemDocumentNameSpaceContext in xdoc.DescendentsWithNamespace("Item"))
+                    foreach (XElement item in xdoc.DescendentsWithNamespace("Item"))
                     {
                         HallOfFameEntry entry = new HallOfFameEntry();
                         rank++;
                         entry.rank = rank;
                         // get the user id
-                        entry.id = (XElemDocumentNameSpaceContext.FirstNode as XElement).Value;
+                        entry.id = (item.FirstNode as XElement).Value;
 
-                        foreach (XElement XElemAttribute in XElemDocumentNameSpaceContext.DescendentsWithNamespace("Attribute"))
+                        foreach (XElement attribute in item.DescendentsWithNamespace("Attribute"))
                         {
-                            XElement node = (XElemAttribute.FirstNode as XElement);
+                            XElement node = (attribute.FirstNode as XElement);
                             // retrieve the score
                             switch( node.Value)
                             {
@@ -140,7 +140,7 @@ namespace CopyCat
             try
             { 
                 // get the new results
-                if ((Error == null))
+                if (Error == null)
                 {
                     GetGlobalHallOfFame(0);
                 }
