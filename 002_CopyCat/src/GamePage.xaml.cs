@@ -239,8 +239,7 @@ namespace CopyCat
 
         void startbtn_Click(object sender, RoutedEventArgs e)
         {
-            pattern.catPattern.Clear();
-            pattern.catDelays.Clear();
+            pattern.ClearPattern();
             pattern.ExpandCatPattern();
             menu.Visibility = Visibility.Collapsed;
             muteCheckBox.Visibility = Visibility.Collapsed;
